@@ -25,10 +25,6 @@ namespace Xml_report
 
         public ExcelReportWriter()
         {
-            // EPPlus needs a license context before an ExcelPackage is created. This property is
-            // static, so setting it here affects every package in the process, not only this
-            // writer's.
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
         }
 
         /// <summary>

@@ -210,7 +210,7 @@ namespace Xml_report
                     using var validationService = new SatCfdiValidationService();
                     validationService.ValidateBatchesAsync(allDocs, cancellation.Token, (processed, batchNumber) =>
                     {
-                        for (int resultIndex = Math.Max(0, processed - 100); resultIndex < processed; resultIndex++)
+                        for (int resultIndex = (batchNumber - 1) * 100; resultIndex < processed; resultIndex++)
                         {
                             var result = allDocs[resultIndex].SatValidation;
                             if (result.FechaConsulta.HasValue && result.Mensaje == "Consulta SAT completada")

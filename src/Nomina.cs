@@ -75,4 +75,30 @@ namespace Xml_report
         public List<Deduccion> Deducciones { get; private set; }
         public List<OtroPago> OtrosPagos { get; private set; }
     }
+
+    public class Percepcion
+    {
+        public string TipoPercepcion { get; set; }
+        public string Clave { get; set; }
+        public string Concepto { get; set; }
+        public decimal ImporteGravado { get; set; }
+        public decimal ImporteExento { get; set; }
+    }
+
+    public class Deduccion
+    {
+        public string TipoDeduccion { get; set; }
+        public string Clave { get; set; }
+        public string Concepto { get; set; }
+        public decimal Importe { get; set; }
+    }
+
+    public class OtroPago
+    {
+        public string TipoOtroPago { get; set; }
+        public string Clave { get; set; }
+        public string Concepto { get; set; }
+        public decimal Importe { get; set; }
+        public decimal SubsidioCausado { get; set; }
+    }
 }
