@@ -103,7 +103,10 @@ public class CfdiReader
                 ReadComplementoNomina(doc, xmlDocument, nsmgr);
             }
         }
-        catch (NullReferenceException) { } catch (Exception) { }
+        catch (Exception ex)
+        {
+            throw new ReaderException($"Failed to read CFDI data: {ex.Message}", ex);
+        }
 
         return doc;
     }
@@ -740,6 +743,10 @@ public class CfdiReader
 
                 foreach (XmlNode nominaChild in complemento.ChildNodes)
                 {
+                    // Only this Nomina element's own children belong to its record.
+                    if (nominaChild != nominaNode)
+                        continue;
+
                     foreach (XmlNode emisorNode in nominaChild.SelectNodes("nomina12:Emisor", nsmgr))
                     {
                         if (emisorNode.Attributes["RfcPatronOrigen"] != null)
@@ -799,7 +806,7 @@ public class CfdiReader
                         if (percepcionesNode.Attributes["TotalSueldos"] != null)
                             nomina.P_TotalSueldos = ParseDecimal(percepcionesNode.Attributes["TotalSueldos"]);
 
-                        foreach (XmlNode percepcionNode in percepcionesNode.ChildNodes)
+                        foreach (XmlNode percepcionNode in percepcionesNode.SelectNodes("nomina12:Percepcion", nsmgr))
                         {
                             var percepcion = new Percepcion();
                             percepcion.ImporteExento = ParseDecimal(percepcionNode.Attributes["ImporteExento"]);

@@ -112,6 +112,10 @@ namespace Xml_report
                 WinFormsMessageBox.Show("Seleccione un directorio con archivos XML.", "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return;
             }
+            if (worker.IsBusy)
+            {
+                return;
+            }
             worker.RunWorkerAsync(new object[] { folderPath, chkValidarSat.Checked });
         }
 
@@ -164,13 +168,13 @@ namespace Xml_report
                     catch (Exception ex) when (ex is XmlException || ex is IOException)
                     {
                         erroresCount++;
-                        ReportFileProgress(i + 1, total, $"{fileName} - XML inválido o ilegible");
+                        ReportFileProgress(i + 1, total, $"{fileName} - XML inválido o ilegible", always: true);
                         continue;
                     }
                     if (doc.DocumentElement!.Attributes["version"] != null)
                     {
                         // version cfdi 3.2
-                        ReportFileProgress(i + 1, total, $"{fileName} ver. 3.2 no se incluira en el reporte");
+                        ReportFileProgress(i + 1, total, $"{fileName} ver. 3.2 no se incluira en el reporte", always: true);
                     }
                     else
                     {
@@ -186,14 +190,14 @@ namespace Xml_report
                             else
                             {
                                 erroresCount++;
-                                ReportFileProgress(i + 1, total, $"{fileName} - no se pudo leer");
+                                ReportFileProgress(i + 1, total, $"{fileName} - no se pudo leer", always: true);
                                 continue;
                             }
                         }
                         catch (ReaderException ex)
                         {
                             erroresCount++;
-                            ReportFileProgress(i + 1, total, $"{fileName} - Error: {ex.Message}");
+                            ReportFileProgress(i + 1, total, $"{fileName} - Error: {ex.Message}", always: true);
                             continue;
                         }
                         catch (Exception)
@@ -268,9 +272,9 @@ namespace Xml_report
             }
         }
 
-        private void ReportFileProgress(int processed, int total, string message)
+        private void ReportFileProgress(int processed, int total, string message, bool always = false)
         {
-            if (processed != total && processed % 10 != 0)
+            if (!always && processed != total && processed % 10 != 0)
             {
                 return;
             }

@@ -113,6 +113,21 @@ public class CfdiReaderTests
     }
 
     [Fact]
+    public void EachNominaElementKeepsItsOwnData()
+    {
+        var doc = ReadXml(@"<cfdi:Comprobante xmlns:cfdi=""http://www.sat.gob.mx/cfd/4"" xmlns:nomina12=""http://www.sat.gob.mx/nomina12"" Version=""4.0"" TipoDeComprobante=""N"">
+  <cfdi:Complemento>
+    <nomina12:Nomina Version=""1.2"" TipoNomina=""O""><nomina12:Receptor NumEmpleado=""1"" />
+      <nomina12:Percepciones><nomina12:Percepcion TipoPercepcion=""001"" ImporteGravado=""100"" ImporteExento=""0"" /></nomina12:Percepciones></nomina12:Nomina>
+    <nomina12:Nomina Version=""1.2"" TipoNomina=""E""><nomina12:Receptor NumEmpleado=""2"" />
+      <nomina12:Deducciones><nomina12:Deduccion TipoDeduccion=""002"" Importe=""5"" /></nomina12:Deducciones></nomina12:Nomina>
+  </cfdi:Complemento></cfdi:Comprobante>");
+
+        Assert.Equal(new[] { ("1", 1, 0), ("2", 0, 1) },
+            doc.Nominas.Select(n => (n.ReceptorNumEmpleado, n.Percepciones.Count, n.Deducciones.Count)));
+    }
+
+    [Fact]
     public void Version32AndUnknownVersionsGiveNull()
     {
         Assert.Null(_reader.Read(TestData.Example("factura-32.xml")));
@@ -125,5 +140,9 @@ public class CfdiReaderTests
         Assert.Throws<ReaderException>(() => _reader.Read(Path.Combine(TestData.NewFolder(), "no-existe.xml")));
         var ex = Assert.Throws<ReaderException>(() => _reader.Read(TestData.Example("archivo-danado.xml")));
         Assert.IsType<System.Xml.XmlException>(ex.InnerException);
+        // A malformed amount in the body fails the whole document instead of returning it half read.
+        var factura = File.ReadAllText(TestData.Example("factura-ingreso-40.xml")).Replace("Importe=\"1000.00\"", "Importe=\"\"");
+        ex = Assert.Throws<ReaderException>(() => ReadXml(factura));
+        Assert.IsType<System.FormatException>(ex.InnerException);
     }
 }

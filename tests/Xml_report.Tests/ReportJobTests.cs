@@ -49,6 +49,25 @@ public class ReportJobTests
     }
 
     [Fact]
+    public void GenerarWhileAReportRunsLeavesThatRunGoing()
+    {
+        using var form = new Form1();
+        var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        typeof(Form1).GetField("_hasValidLicense", flags).SetValue(form, true);
+        typeof(Form1).GetField("folderPath", flags).SetValue(form, TestData.NewFolder());
+        var worker = (BackgroundWorker)typeof(Form1).GetField("worker", flags).GetValue(form);
+        using var release = new System.Threading.ManualResetEventSlim();
+        worker.DoWork += (s, e) => { release.Wait(); e.Cancel = true; };
+        var generar = typeof(Form1).GetMethod("btnGenerar_Click", flags);
+
+        generar.Invoke(form, new object[] { null, System.EventArgs.Empty });
+        generar.Invoke(form, new object[] { null, System.EventArgs.Empty });
+
+        Assert.True(worker.IsBusy);
+        release.Set();
+    }
+
+    [Fact]
     public void EachSatResultIsCountedOnceAcrossBatches()
     {
         var dir = TestData.NewFolder();
