@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using System.Xml;
@@ -12,8 +13,6 @@ using WinFormsMessageBox = System.Windows.Forms.MessageBox;
 using WinFormsProgressBar = System.Windows.Forms.ProgressBar;
 using WinFormsTextBox = System.Windows.Forms.TextBox;
 using WinFormsListBox = System.Windows.Forms.ListBox;
-using DownstreamProcess = System.Diagnostics.Process;
-using DownstreamProcessStartInfo = System.Diagnostics.ProcessStartInfo;
 namespace Xml_report
 {
     public class Form1 : WinFormsForm
@@ -330,7 +329,7 @@ namespace Xml_report
 
             try
             {
-                DownstreamProcess.Start(new DownstreamProcessStartInfo(System.IO.Path.Combine(path, "Reporte.xlsx")) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(System.IO.Path.Combine(path, "Reporte.xlsx")) { UseShellExecute = true });
             }
             catch
             {
@@ -417,7 +416,7 @@ namespace Xml_report
         {
             try
             {
-                DownstreamProcess.Start(new System.Diagnostics.ProcessStartInfo("https://vendor.example") { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo("https://vendor.example") { UseShellExecute = true });
             }
             catch { }
         }
@@ -426,19 +425,19 @@ namespace Xml_report
         {
             try
             {
-                DownstreamProcess.Start(new System.Diagnostics.ProcessStartInfo("https://wa.me/529990000000") { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo("https://wa.me/529990000000") { UseShellExecute = true });
             }
             catch { }
         }
 
         private void lblWeb_Click(object? sender, EventArgs e)
         {
-            try { DownstreamProcess.Start(new System.Diagnostics.ProcessStartInfo("https://vendor.example") { UseShellExecute = true }); } catch { }
+            try { Process.Start(new ProcessStartInfo("https://vendor.example") { UseShellExecute = true }); } catch { }
         }
 
         private void lblWsp_Click(object? sender, EventArgs e)
         {
-            try { DownstreamProcess.Start(new System.Diagnostics.ProcessStartInfo("https://wa.me/529990000000") { UseShellExecute = true }); } catch { }
+            try { Process.Start(new ProcessStartInfo("https://wa.me/529990000000") { UseShellExecute = true }); } catch { }
         }
 
         protected override void Dispose(bool disposing)
