@@ -162,7 +162,6 @@ namespace Xml_report
                     try
                     {
                         doc.Load(xmlFile);
-                        var root = doc.DocumentElement;
                     }
                     catch (Exception ex) when (ex is XmlException || ex is IOException)
                     {
@@ -213,7 +212,7 @@ namespace Xml_report
                     using var validationService = new SatCfdiValidationService();
                     validationService.ValidateBatchesAsync(allDocs, cancellation.Token, (processed, batchNumber) =>
                     {
-                        for (int resultIndex = (batchNumber - 1) * 100; resultIndex < processed; resultIndex++)
+                        for (int resultIndex = (batchNumber - 1) * SatCfdiValidationService.BatchSize; resultIndex < processed; resultIndex++)
                         {
                             var result = allDocs[resultIndex].SatValidation;
                             if (result.FechaConsulta.HasValue && result.Mensaje == "Consulta SAT completada")
@@ -313,7 +312,7 @@ namespace Xml_report
             int total = (int)result[0];
             int errores = (int)result[1];
             string path = (string)result[2];
-            bool validouSat = (bool)result[3];
+            bool validarEnLineaSat = (bool)result[3];
             int satConsulted = (int)result[4];
             int satFailures = (int)result[5];
 
@@ -322,7 +321,7 @@ namespace Xml_report
             {
                 lbArchivos.Items.Add($"Archivos con errores: {errores}");
             }
-            if (validouSat)
+            if (validarEnLineaSat)
             {
                 lbArchivos.Items.Add($"Validación SAT: {satConsulted} consultas completadas, {satFailures} incidencias técnicas. El reporte se generó de todos modos.");
             }
@@ -730,7 +729,7 @@ namespace Xml_report
         private System.Windows.Forms.ToolStripMenuItem menuLicenciaComprar;
         private System.Windows.Forms.ToolStripMenuItem menuLicenciaSoporte;
 
-        // controles nuevos diseño
+        // controles de diseño
         private System.Windows.Forms.Panel pnlHeader;
         private System.Windows.Forms.Label lblTitulo;
         private System.Windows.Forms.Label lblVersion;

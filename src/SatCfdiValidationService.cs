@@ -18,7 +18,7 @@ namespace Xml_report;
 /// </summary>
 public sealed class SatCfdiValidationService : IDisposable
 {
-    private const int BatchSize = 100;
+    public const int BatchSize = 100;
     private static readonly XNamespace SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
     private static readonly XNamespace TempuriNs = "http://tempuri.org/";
 
