@@ -429,13 +429,13 @@ public class CfdiReader
                 // The totals belong to the whole Pagos element, so they are copied onto the first
                 // Pago only. Later Pago records keep their totals fields null, which keeps a
                 // report that sums them from counting the totals twice.
-                bool totalesAsigned = false;
+                bool totalesAssigned = false;
 
                 foreach (XmlNode pagoNode in pagos.SelectNodes("pago20:Pago", nsmgr))
                 {
                     var pago = new Pago();
                     pago.ComplementoVer = "2.0";
-                    if (pagosTotales != null && !totalesAsigned)
+                    if (pagosTotales != null && !totalesAssigned)
                     {
                         pago.MontoTotalPagos =
                             ParseOptionalDecimal(pagosTotales.Attributes["MontoTotalPagos"]);
@@ -449,7 +449,7 @@ public class CfdiReader
                             ParseOptionalDecimal(pagosTotales.Attributes["TotalRetencionesIVA"]);
                         pago.TotalRetencionesISR =
                             ParseOptionalDecimal(pagosTotales.Attributes["TotalRetencionesISR"]);
-                        totalesAsigned = true;
+                        totalesAssigned = true;
                     }
 
                     if (pagoNode.Attributes["FechaPago"] != null)
