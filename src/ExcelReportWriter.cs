@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Windows.Forms;
 using System.IO;
 using System.Linq;
-using System.Xml.XPath;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 
@@ -452,11 +450,11 @@ namespace Xml_report
 
                         if (i < deducCount)
                         {
-                            var det = nom.Deducciones[i];
-                            SetDecimalCell(ws, _rowNomina, col++, det.Importe, "#,##0.00");
-                            ws.Cells[_rowNomina, col++].Value = det.Clave;
-                            ws.Cells[_rowNomina, col++].Value = det.Concepto;
-                            ws.Cells[_rowNomina, col++].Value = det.TipoDeduccion;
+                            var deduccion = nom.Deducciones[i];
+                            SetDecimalCell(ws, _rowNomina, col++, deduccion.Importe, "#,##0.00");
+                            ws.Cells[_rowNomina, col++].Value = deduccion.Clave;
+                            ws.Cells[_rowNomina, col++].Value = deduccion.Concepto;
+                            ws.Cells[_rowNomina, col++].Value = deduccion.TipoDeduccion;
                         }
                         else
                         {
