@@ -21,10 +21,6 @@ namespace Xml_report
         /// </summary>
         private int _rowDocs, _rowConc, _rowPagos, _rowNomina;
 
-        public ExcelReportWriter()
-        {
-        }
-
         /// <summary>
         /// Both arguments are required. An empty documents list is accepted and gives four sheets
         /// that contain only header rows.
